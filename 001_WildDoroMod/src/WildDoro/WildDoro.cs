@@ -326,6 +326,7 @@ namespace WildDoro
 
                 // 튕기는 시간 카운트 시작
                 bounceTimeRemaining = totalBounceTime;
+                StartContinuousBlinking();
 
                 // 불안정 경고 소리
                 if (warningSound != null)
