@@ -109,7 +109,7 @@ namespace Example
             return root;
         }
 
-        private static GameObject Child(GameObject root, string name)
+        public static GameObject Child(GameObject root, string name)
         {
             var child = new GameObject(name);
             child.transform.parent = root.transform;
@@ -133,6 +133,10 @@ namespace Example
             for (var frames = (int)Math.Round(seconds / Frame); frames > 0; frames--) Engine.Step(Frame);
         }
 
+        /// <summary>The glow of the object's first renderer.</summary>
+        public static Color Emission(GameObject root) =>
+            root.transform.GetComponentInChildren<MeshRenderer>().material.GetColor("_EmissionColor");
+
         /// <summary>What a player would see and hear of the object now.</summary>
         public static string Describe(GameObject root)
         {
@@ -146,7 +150,7 @@ namespace Example
             {
                 parts.AddRange(trap.GetType().GetFields().Where(field => field.FieldType == typeof(Sound))
                     .Select(field => $"{field.Name}={((Sound)field.GetValue(trap)).played.Count}"));
-                parts.Add($"emission={root.transform.GetComponentInChildren<MeshRenderer>().material.GetColor("_EmissionColor")}");
+                parts.Add($"emission={Emission(root)}");
                 parts.Add($"range={trap.enemyInvestigateRange}");
                 parts.Add($"velocity={root.GetComponent<Rigidbody>().velocity}");
                 foreach (var blast in root.GetComponent<ParticleScriptExplosion>().spawned)

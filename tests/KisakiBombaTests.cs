@@ -38,7 +38,7 @@ public class KisakiBombaTests : Scene
         Play(root, "grab");
         Host.Wait(4f);
         Play(root, "release");
-        Assert.Equal(new Color(0f, 0f, 0f, 1f), Emission(root));
+        Assert.Equal(new Color(0f, 0f, 0f, 1f), Host.Emission(root));
 
         var beeps = Beeps(root);
         Play(root, "grab");
@@ -88,9 +88,7 @@ public class KisakiBombaTests : Scene
         }
         MeshRenderer Add(GameObject root, string name)
         {
-            var child = new GameObject(name);
-            child.transform.parent = root.transform;
-            var renderer = child.AddComponent<MeshRenderer>();
+            var renderer = Host.Child(root, name).AddComponent<MeshRenderer>();
             renderer.material = new Material(Shader.Find("Unlit"));
             return renderer;
         }

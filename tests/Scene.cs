@@ -33,7 +33,4 @@ public abstract class Scene : IDisposable
     {
         foreach (var word in events) Host.Play(root, word);
     }
-
-    protected static Color Emission(GameObject root) =>
-        root.transform.GetComponentInChildren<MeshRenderer>().material.GetColor("_EmissionColor");
 }

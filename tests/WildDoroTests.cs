@@ -18,9 +18,9 @@ public class WildDoroTests : Scene
         var blinks = 0;
         for (var frame = 0; frame < seconds / Host.Frame; frame++)
         {
-            var dark = Emission(root).r == 0f;
+            var dark = Host.Emission(root).r == 0f;
             Host.Wait(Host.Frame);
-            if (dark && Emission(root).r > 0f) blinks++;
+            if (dark && Host.Emission(root).r > 0f) blinks++;
         }
         return blinks;
     }
@@ -46,7 +46,7 @@ public class WildDoroTests : Scene
         Grabs(root, 1);
         Assert.Single(doro.explodeSound.played);
         Assert.Equal(25f, doro.enemyInvestigateRange);
-        Assert.Equal(Color.red * 3f, Emission(root));
+        Assert.Equal(Color.red * 3f, Host.Emission(root));
 
         Host.Wait(2.8f);
         Assert.Empty(root.GetComponent<ParticleScriptExplosion>().spawned);
