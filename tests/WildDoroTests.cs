@@ -70,6 +70,22 @@ public class WildDoroTests : Scene
     }
 
     [Fact]
+    public void AGrabShakesItWhileHeldAndLettingGoLeavesItWhereItIs()
+    {
+        var root = Spawn("wilddoro");
+        var start = root.transform.rotation;
+
+        Play(root, "grab");
+        Assert.NotEqual(start, root.transform.rotation);
+
+        var carried = new Vector3(1f, 2f, 3f);
+        root.transform.position = carried;
+        Play(root, "release");
+        Host.Wait(1f);
+        Assert.Equal(carried, root.transform.position);
+    }
+
+    [Fact]
     public void BlinkingRunsFromGrabFourAndIsFasterAfterGrabFive()
     {
         var root = Spawn("wilddoro");

@@ -162,6 +162,15 @@ namespace KisakiBomba
             }
         }
 
+        // The antenna's material copy is not freed with the bomb, so it is destroyed with it.
+        private void OnDestroy()
+        {
+            if (antenaMaterial != null)
+            {
+                Destroy(antenaMaterial);
+            }
+        }
+
         private IEnumerator TestEmission()
         {
             if (antenaMaterial != null)

@@ -110,6 +110,15 @@ namespace WildDoro
             initialPosition = transform.position;
         }
 
+        // Start's material instances are not freed with the object, so they are destroyed with it.
+        private void OnDestroy()
+        {
+            foreach (Material mat in doroMaterials)
+            {
+                Destroy(mat);
+            }
+        }
+
         public override void Update()
         {
             base.Update();
@@ -161,9 +170,9 @@ namespace WildDoro
                     shakeTimer = 0f;
                     isShaking = false;
 
-                    // The start pose is restored only if the object is free; a held object keeps
-                    // the pose the grabber gives it.
-                    if (physGrabObject != null && !physGrabObject.grabbed)
+                    // The start pose is restored only if the object is still held; a released
+                    // object keeps the pose it was let go in.
+                    if (physGrabObject != null && physGrabObject.grabbed)
                     {
                         transform.rotation = shakeStartRotation;
                         transform.position = shakeStartPosition;
@@ -408,7 +417,7 @@ namespace WildDoro
 
         private void ApplyShakeEffect()
         {
-            if (physGrabObject != null && !physGrabObject.grabbed)
+            if (physGrabObject != null && physGrabObject.grabbed)
             {
                 // 그랩 횟수에 따라 흔들림 강도 증가
                 float intensityMultiplier = Mathf.Clamp01(grabCount / (float)maxGrabCount);
