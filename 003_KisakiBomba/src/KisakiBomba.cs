@@ -12,7 +12,7 @@ namespace KisakiBomba
     [BepInPlugin("com.Obtetro.kisakibomba", "Kisaki Bomba", "1.0.1")]
     public class Plugin : BaseUnityPlugin
     {
-        internal static new ManualLogSource Log;
+        internal static ManualLogSource Log;
 
         private void Awake()
         {

@@ -14,10 +14,9 @@ namespace WildDoroMod
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>
-        /// Static so patches can log without a plugin instance; "new" hides the inherited instance
-        /// Logger.
+        /// Static so patches can log without a plugin instance.
         /// </summary>
-        internal static new ManualLogSource Log;
+        internal static ManualLogSource Log;
 
         private void Awake()
         {
